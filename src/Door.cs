@@ -66,12 +66,12 @@ public class Door : MonoBehaviour
                     if (transform.rotation.eulerAngles.y == 0f)
                     {
                         leftopen = doorLeft.transform.position + new Vector3(0.0f, 0.0f, 7.0f);
-                        rightopen = doorLeft.transform.position - new Vector3(0.0f, 0.0f, 7.0f);
+                        rightopen = doorRight.transform.position - new Vector3(0.0f, 0.0f, 7.0f);
                     }
                     else
                     {
                         leftopen = doorLeft.transform.position + new Vector3(7.0f, 0.0f, 0.0f);
-                        rightopen = doorLeft.transform.position - new Vector3(7.0f, 0.0f, 0.0f);
+                        rightopen = doorRight.transform.position - new Vector3(7.0f, 0.0f, 0.0f);
                     }
                     doorMoving = true;
                     totalTime = 0.8f;

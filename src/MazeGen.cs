@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
-using UnityEngine.Rendering;
 using UnityEngine.UI;
 
 
@@ -719,6 +718,11 @@ public class Node
     {
         walls -= wall;
     }
+}
+
+public enum NodeType
+{
+    Empty
 }
 
 public class Wall
