@@ -44,6 +44,17 @@ public class SceneTests
         Do("wait 0.1");
     }
 
+    /// <summary>Runs every generator; then the exit is unlocked and opens as the player comes near.</summary>
+    void ExitOpensOnceAllRun(Door exit, string counter, float nearZ)
+    {
+        RunAll();
+        Assert.Equal(counter, s.maze.indicator.text);
+        Assert.False(exit.locked);
+        GoTo(new Vector3(112, 0, nearZ));
+        Do("wait 1");
+        Assert.Equal(122.5f, exit.doorLeft.transform.position.x, 3);
+    }
+
     /// <summary>For the jobs that are not about sentries: one is kept, still and far away, and
     /// the others are taken out of the level.</summary>
     GameObject Calm()
@@ -163,12 +174,7 @@ public class SceneTests
         Assert.Equal("1 / 2", s.maze.indicator.text);
         Assert.True(exit.locked);
 
-        RunAll();
-        Assert.Equal("2 / 2", s.maze.indicator.text);
-        Assert.False(exit.locked);
-        GoTo(new Vector3(112, 0, 245));
-        Do("wait 1");
-        Assert.Equal(122.5f, exit.doorLeft.transform.position.x, 3);
+        ExitOpensOnceAllRun(exit, "2 / 2", 245);
     }
 
     [Fact]
@@ -249,12 +255,7 @@ public class SceneTests
         var exit = Door("currentExit");
         Assert.Equal(700f, exit.transform.position.z, 3);
         Assert.True(exit.locked);
-        RunAll();
-        Assert.Equal("3 / 3", s.maze.indicator.text);
-        Assert.False(exit.locked);
-        GoTo(new Vector3(112, 0, 693));
-        Do("wait 1");
-        Assert.Equal(122.5f, exit.doorLeft.transform.position.x, 3);
+        ExitOpensOnceAllRun(exit, "3 / 3", 693);
     }
 
     [Fact]
