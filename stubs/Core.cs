@@ -197,7 +197,7 @@ namespace UnityEngine
         public static float time => (float)Engine.time;
     }
 
-    public enum KeyCode { A, D, E, S, W, UpArrow, DownArrow }
+    public enum KeyCode { A, D, S, W, UpArrow, DownArrow }
 
     public static class Input
     {
