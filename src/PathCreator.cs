@@ -156,8 +156,8 @@ public class PathCreator
           first.visited = true;
           
           // If con2 lies in a branch, the corridor cells are appended and the walk continues from
-          // the branch's other connection, whose con1 is the hub at the far end. This expects the
-          // branch to touch exactly two connections.
+          // the branch's other connection, whose con1 is the hub at the far end. A dead-end branch
+          // touches only the connection it was entered by, so the walk comes back to that hub.
           if (GetMatchingBranch(first.con2) != null)
           {
             var branch = GetMatchingBranch(first.con2);
@@ -166,7 +166,7 @@ public class PathCreator
             Debug.Log("Connections: " + bc.Count);
             if (bc[0].Equals(first))
             {
-              first = bc[1];
+              first = bc[bc.Count - 1];
             }
             else
             {

@@ -89,6 +89,15 @@ public class ScriptTests
         string drawn = Output(() => creator.DebugDraw(grid));
         Assert.Equal(steps.Count, drawn.Split('\n').Count(l => l.StartsWith("DrawLine")));
         Assert.Contains("RGBA(0.000, 1.000, 0.000, 1.000)", drawn);
+
+        // Walled off from (1,0), the corner (0,0) is a dead end: its route comes back to (0,1).
+        grid = OpenGrid();
+        grid[0, 0].AddWall(new Wall(0, 0, 2));
+        grid[1, 0].AddWall(new Wall(1, 0, 8));
+        var route = new PathCreator(grid, 2).GetPaths().Single(r => r.Contains(new Vector2(0, 0)));
+        int end = route.IndexOf(new Vector2(0, 0));
+        Assert.Equal(new Vector2(0, 1), route[end - 1]);
+        Assert.Equal(new Vector2(0, 1), route[end + 1]);
     }
 
     [Fact]
