@@ -21,6 +21,7 @@ public class GameMaster : MonoBehaviour
     public void Reset()
     {
         generators = null;
+        openDoor = false;
     }
 
     // Update is called once per frame
