@@ -125,6 +125,13 @@ public class SceneTests
         Do("wait 1");
         Assert.Equal(115.5f, door.doorLeft.transform.position.x, 3);
 
+        // A door turned 0 degrees slides its panels apart along z.
+        var straight = s.Doors.First(d => d.transform.rotation.eulerAngles.y == 0);
+        GoTo(straight.transform.position + new Vector3(0, 2, 0));
+        Do("wait 1");
+        Assert.Equal(straight.transform.position.z + 10.5f, straight.doorLeft.transform.position.z, 3);
+        Assert.Equal(straight.transform.position.z - 10.5f, straight.doorRight.transform.position.z, 3);
+
         var locked = Door("nextEntrance");
         GoTo(locked.transform.position + new Vector3(0, 2, -3));
         Do("wait 1");
