@@ -36,17 +36,20 @@ public class NumbersStation : MonoBehaviour
         {
             if (g != null)
             {
-                // The first generator that is not null is taken even if it is already active;
-                // later ones replace it only when they are both closer and inactive.
-                if (nearest == null)
+                // The first generator that is not null is taken, and an active one is replaced by
+                // the next; later ones replace an inactive one only when they are both closer and
+                // inactive. A new nearest is read from its first digit.
+                if (nearest == null || nearest.GetComponent<ActivateGen>().activated)
                 {
                     nearest = g;
+                    i = 0;
                 }
                 else if ((g.transform.position - player.transform.position).sqrMagnitude <
                       (nearest.transform.position - player.transform.position).sqrMagnitude && 
                       !g.GetComponent<ActivateGen>().activated)
                 {
                     nearest = g;
+                    i = 0;
                 }
             }
         }
@@ -57,10 +60,9 @@ public class NumbersStation : MonoBehaviour
         while (true)
         {
 
-            if (nearest != null)
+            if (nearest != null && !nearest.GetComponent<ActivateGen>().activated)
             {  
-                // i runs from 0 to the password length, and the extra step plays the sting. If
-                // nearest changes in the middle, i may point past a shorter password.
+                // i runs from 0 to the password length, and the extra step plays the sting.
                 if (i == nearest.GetComponent<ActivateGen>().password.Length)
                 {
                     // Casting a float from 0 to 1.02 to int gives index 1 only for values of 1.0

@@ -198,6 +198,18 @@ public class SceneTests
         Assert.All(heard.Skip(1), l => Assert.EndsWith("at volume 1.00", l));
         string digits = string.Concat(heard.Skip(1).Select(l => l.StartsWith("sting") ? "|" : l[0].ToString()));
         Assert.Contains("|" + string.Concat(gen.password) + "|", digits);
+
+        // Once it runs, the station reads the other generator's code, from its first digit even
+        // when that code is shorter than the one cut off; once both run, it falls silent.
+        var other = s.Generators.First();
+        other.password = new[] { 4, 2 };
+        Enter(gen, string.Concat(gen.password));
+        heard = Output(() => Do("wait 6")).Split('\n')
+            .Where(l => l.Contains("[speaker] Numbers station")).Select(l => l.Split(": ")[1]).ToList();
+        digits = string.Concat(heard.Select(l => l.StartsWith("sting") ? "|" : l[0].ToString()));
+        Assert.StartsWith("42|42|", digits);
+        Enter(other, "42");
+        Assert.DoesNotContain("Numbers station", Output(() => Do("wait 5")));
     }
 
     [Fact]
