@@ -137,13 +137,13 @@ public class Door : MonoBehaviour
                 if (open)
                 {
                     // Closing runs the same curve from open to closed.
-                    doorLeft.transform.position = Vector3.Lerp(leftopen, leftclose, Easing.easing("sinInOut", currentTime / totalTime));
-                    doorRight.transform.position = Vector3.Lerp(rightopen, rightclose, Easing.easing("sinInOut", currentTime / totalTime));
+                    doorLeft.transform.position = Vector3.Lerp(leftopen, leftclose, Easing.easing(Easing.SinInOut, currentTime / totalTime));
+                    doorRight.transform.position = Vector3.Lerp(rightopen, rightclose, Easing.easing(Easing.SinInOut, currentTime / totalTime));
                 }
                 else
                 {
-                    doorLeft.transform.position = Vector3.Lerp(leftclose, leftopen, Easing.easing("sinInOut", currentTime / totalTime));
-                    doorRight.transform.position = Vector3.Lerp(rightclose, rightopen, Easing.easing("sinInOut", currentTime / totalTime));
+                    doorLeft.transform.position = Vector3.Lerp(leftclose, leftopen, Easing.easing(Easing.SinInOut, currentTime / totalTime));
+                    doorRight.transform.position = Vector3.Lerp(rightclose, rightopen, Easing.easing(Easing.SinInOut, currentTime / totalTime));
                 }
             }
         }
