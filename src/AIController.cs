@@ -70,7 +70,7 @@ public class AIController : MonoBehaviour
 
     public float playerHit()
     {
-        float dist = 2147483647;
+        float dist = int.MaxValue;
         Ray ray = new Ray(transform.position, player.position - transform.position);
         RaycastHit hit;
         // The first thing hit must be the player, so walls block sight. Nothing is tagged as a hit
