@@ -284,8 +284,8 @@ public class MazeGen : MonoBehaviour
 
     /// <summary>
     /// Starts with every wall open and adds random inner walls. A wall is added only if neither
-    /// cell would end up with three or more walls, so no cell becomes a dead end. RemoveLoops then
-    /// reconnects any cells that were cut off.
+    /// cell would end up with three or more walls, so no cell becomes a dead end.
+    /// ConnectUnreachedCells then reconnects any cells that were cut off.
     /// </summary>
     public void MakeMaze()
     {
@@ -371,7 +371,7 @@ public class MazeGen : MonoBehaviour
             }
             existsWall.RemoveAt(0);
         }
-        RemoveLoops();
+        ConnectUnreachedCells();
     }
 
     /// <summary>
@@ -558,24 +558,24 @@ public class MazeGen : MonoBehaviour
     }
 
     /// <summary>
-    /// Despite the name, this makes sure every cell can be reached: it floods from [0,0] and, while
-    /// any cell is not reached, opens one wall between a reached and an unreached cell.
+    /// Makes sure every cell can be reached: it floods from [0,0] and, while any cell is not
+    /// reached, opens one wall between a reached and an unreached cell.
     /// </summary>
-    public void RemoveLoops()
+    public void ConnectUnreachedCells()
     {
         setUnvisited();
         SetVisited(nodeGrid[0, 0]);
 
-        while (hasLoops())
+        while (hasUnreachedCells())
         {
-            RemoveLoop();
+            OpenWallToUnreachedCell();
             setUnvisited();
             SetVisited(nodeGrid[0, 0]);
         }
 
     }
 
-    private bool hasLoops()
+    private bool hasUnreachedCells()
     {
         foreach(Node n in nodeGrid)
         {
@@ -591,7 +591,7 @@ public class MazeGen : MonoBehaviour
     /// Opens the first wall found, in grid order, between a reached and an unreached cell; clearing
     /// both bits keeps the two cells consistent.
     /// </summary>
-    private void RemoveLoop()
+    private void OpenWallToUnreachedCell()
     {
         for (int i = 0; i < Size; i++)
         {
